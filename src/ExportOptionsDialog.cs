@@ -35,6 +35,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         public ExportOptionsDialog()
         {
             InitializeComponent();
+            this._finished = new TemplateInfoFileToken(this.OnExportFinished);
         }
 
         private void OkayButton_Click(object sender, EventArgs e)
@@ -61,7 +62,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             {
                 // A failure while starting the export is reported through the same finished path
                 // as a failure inside the thread.
-                RaiseFinished(null, new ActionSetFileToken(LineHelperFileToken.IncreaseReference(1452) != 0, ex));
+                RaiseFinished(null, new ExportFileEventArgs(LineHelperFileToken.IncreaseReference(1452) != 0, ex));
             }
         }
 
@@ -69,20 +70,20 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         {
             try
             {
-                // The result is not reported on success; only an exception reaches RaiseFinished
-                // from here.
-                bool success = ClientResolverFileToken.IncreaseReference(Options.Completed);
+                // The result reaches RaiseFinished on success as well as on an exception.
+                bool success = ClientResolverFileToken.IncreaseReference(Options);
+                RaiseFinished(null, new ExportFileEventArgs(success, null));
             }
             catch (Exception ex)
             {
                 // Runs on the worker thread, so the result must be marshalled to the UI thread by
                 // RaiseFinished.
-                RaiseFinished(null, new ActionSetFileToken(LineHelperFileToken.IncreaseReference(1456) != 0, ex));
+                RaiseFinished(null, new ExportFileEventArgs(LineHelperFileToken.IncreaseReference(1456) != 0, ex));
             }
         }
 
         // send an event to the form by invoking
-        private void RaiseFinished(object sender, ActionSetFileToken e)
+        private void RaiseFinished(object sender, ExportFileEventArgs e)
         {
             try
             {
@@ -94,20 +95,20 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             catch { }
         }
 
-        private void OnExportFinished(object sender, ActionSetFileToken e)
+        private void OnExportFinished(object sender, ExportFileEventArgs e)
         {
             try
             {
                 // Success switches Cancel to Close; failure shows the message and re-offers the OK
                 // button as Retry.
-                if(e.IncreaseReference)
+                if(e.Succeeded)
                 {
                     _cancelButton.Text = ExportStrings.CloseText;
                     _helpStatus.Text = ExportStrings.SuccessStatus;
                 }
                 else
                 {
-                    _helpStatus.Text = e.IncreaseReference.Message;
+                    _helpStatus.Text = e.Exception.Message;
                     _okayButton.Visible = LineHelperFileToken.IncreaseReference(1468) != 0;
                     _okayButton.Text = ExportStrings.RetryText;
                 }
@@ -136,8 +137,8 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                 _secondPanel.Dock = (DockStyle)LineHelperFileToken.IncreaseReference(1484);
 
                 _archiveLabel.Text = Options.ArchivePath;
-                _exportedToLabel.Text = string.Format(ExportStrings.ExportedToFormat, ClientResolverFileToken.a_);
-                _summaryLabel.Text = string.Format(ExportStrings.SummaryFormat, ClientResolverFileToken.a_);
+                _exportedToLabel.Text = string.Format(ExportStrings.ExportedToFormat, Options.ExportDirectory);
+                _summaryLabel.Text = string.Format(ExportStrings.SummaryFormat, Options.ExportDirectory);
             } catch { }
         }
 
@@ -185,7 +186,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                 {
                     // Closing straight after handing over the file name means the user returns to
                     // the caller, not to the result pane.
-                    ClientResolverFileToken.IncreaseReference(Options.Completed, dialog.FileName);
+                    ClientResolverFileToken.IncreaseReference(Options, dialog.FileName);
 
                     Close();
                 }
@@ -194,10 +195,17 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             {
                 // Errors are shown to the user instead of rethrown, so the dialog stays open after
                 // a failed save.
-                DialogResult result = System.Windows.Forms.MessageBox.Show(string.Format(ExportStrings.ErrorMessageFormat, ex.Message), string.Format(ExportStrings.ErrorCaptionFormat, ClientResolverFileToken.IncreaseReference), (MessageBoxButtons)LineHelperFileToken.IncreaseReference(1512), (MessageBoxIcon)LineHelperFileToken.IncreaseReference(1516));
+                DialogResult result = System.Windows.Forms.MessageBox.Show(string.Format(ExportStrings.ErrorMessageFormat, ex.Message), string.Format(ExportStrings.ErrorCaptionFormat, Text), (MessageBoxButtons)LineHelperFileToken.IncreaseReference(1512), (MessageBoxIcon)LineHelperFileToken.IncreaseReference(1516));
             }
         }
 
+
+        // make the export directory the full path that the finish pane shows
+        private void FormatDirectory()
+        {
+            if (Options.ExportDirectory != null)
+                Options.ExportDirectory = System.IO.Path.GetFullPath(Options.ExportDirectory);
+        }
 
         // close the form
         private void CancelButton_Click(object sender, EventArgs e)
@@ -216,12 +224,19 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             } catch { }
         }
 
+        // the form is closing: end a running export, as Cancel does
+        private void ListSymbol(object sender, FormClosingEventArgs e)
+        {
+            if (this._exportThread != null && this._exportThread.IsAlive)
+                this._exportThread.Abort();
+        }
+
         // when typing in filename: set it as we go along
         private void FileNameText_TextChanged(object sender, EventArgs e)
         {
             // Updated on every keystroke, so the stored name always matches the text box,
             // including when it is empty.
-            ClientResolverFileToken.b_ = _fileNameText.Text;
+            Options.ExportFileName = _fileNameText.Text;
         }
 
         /// <summary>

@@ -19,6 +19,11 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
     }
 
     /// <summary>
+    /// Handles the result of the concurrent export file.
+    /// </summary>
+    internal delegate void TemplateInfoFileToken(object sender, ExportFileEventArgs e);
+
+    /// <summary>
     /// Event Args for the concurrent export file result
     /// </summary>
     internal sealed class ExportFileEventArgs : EventArgs
@@ -52,6 +57,16 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
 
         public bool OptionA { get { return _optionA; } set { _optionA = value; } }
         public bool OptionB { get { return _optionB; } set { _optionB = value; } }
+
+        public ExportFileEventArgs()
+        {
+        }
+
+        public ExportFileEventArgs(bool succeeded, Exception exception)
+        {
+            _succeeded = succeeded;
+            _exception = exception;
+        }
 
         #region static definitions
         /// <summary>

@@ -5,7 +5,6 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Security.Principal;
 using DraroTec.ManagementEndpoint.Modules;
-using DraroTec.ManagementEndpoint.Helper;
 
 namespace DraroTec.ManagementEndpoint.Module.EventLog
 {

@@ -24,6 +24,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         {
             this.Commands.Add(new ModuleCommand_GetEntries());
             this.Commands.Add(new ModuleCommand_GetLogfileNames());
+            this.Commands.Add(new ModuleCommand_GetEntries2());
         }
     }
 
