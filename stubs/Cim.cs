@@ -89,15 +89,7 @@ namespace Microsoft.Management.Infrastructure
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
-        public CimProperty this[string name]
-        {
-            get
-            {
-                object value;
-                Values.TryGetValue(name, out value);
-                return new CimProperty { Value = value };
-            }
-        }
+        public CimProperty this[string name] => new CimProperty { Value = Values.TryGetValue(name, out object value) ? value : null };
     }
 
     public class CimProperty
@@ -121,15 +113,7 @@ namespace Microsoft.Management.Infrastructure
     {
         internal readonly Dictionary<string, CimMethodParameter> Parameters = new Dictionary<string, CimMethodParameter>(StringComparer.OrdinalIgnoreCase);
 
-        public CimMethodParameter this[string name]
-        {
-            get
-            {
-                CimMethodParameter parameter;
-                Parameters.TryGetValue(name, out parameter);
-                return parameter;
-            }
-        }
+        public CimMethodParameter this[string name] => Parameters.TryGetValue(name, out CimMethodParameter parameter) ? parameter : null;
     }
 
     public class CimMethodParameter
