@@ -78,7 +78,7 @@ namespace DraroTec.ManagementEndpoint.Modules
         public string GetValue(IDictionary<string, string> requestValues)
         {
             string value;
-            return requestValues != null && requestValues.TryGetValue(Name, out value) ? value : DefaultValue;
+            return requestValues.TryGetValue(Name, out value) ? value : DefaultValue;
         }
     }
 }

@@ -17,12 +17,18 @@ namespace EventLog.Tests
         private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         private ExportOptionsDialog _dialog;
 
-        private Control Open(string archive, int controlId = 0)
+        private void Open(string archive)
         {
             _dialog = new ExportOptionsDialog();
             _dialog.Options = new ExportFileEventArgs { ArchivePath = archive, ExportDirectory = _folder, ExportFileName = "export.evtx" };
             _dialog.Show();
-            return controlId == 0 ? null : Find(controlId);
+        }
+
+        private string WriteArchive()
+        {
+            string archive = Path.Combine(_folder, "archive.evtx");
+            File.WriteAllText(archive, "archived log");
+            return archive;
         }
 
         private Control Find(int id)
@@ -47,8 +53,7 @@ namespace EventLog.Tests
         [Fact]
         public void OkCopiesTheArchiveAndShowsTheSuccess()
         {
-            string archive = Path.Combine(_folder, "archive.evtx");
-            File.WriteAllText(archive, "archived log");
+            string archive = WriteArchive();
             Open(archive);
 
             Assert.Equal(archive, Find(3226).Text);
@@ -70,9 +75,8 @@ namespace EventLog.Tests
         [Fact]
         public void TypingAFileNameSetsTheNameThatTheExportWrites()
         {
-            string archive = Path.Combine(_folder, "archive.evtx");
-            File.WriteAllText(archive, "archived log");
-            Open(archive, 2777).Text = "typed.evtx";
+            Open(WriteArchive());
+            Find(2777).Text = "typed.evtx";
 
             ClickOkAndWait();
 
