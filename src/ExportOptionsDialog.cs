@@ -162,33 +162,35 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             try
             {
                 // export to Destination whereever the user wants
-                SaveFileDialog dialog = new SaveFileDialog();
-                dialog.Title = ExportStrings.SaveDialogTitle;
-                dialog.DefaultExt = ExportStrings.DefaultExtension;
-                dialog.Filter = ExportStrings.FileFilter;
-
-                if (Options.ExportDirectory != null)
+                using (SaveFileDialog dialog = new SaveFileDialog())
                 {
-                    // Directories at or below the looked-up length are ignored and the dialog
-                    // keeps its own default folder.
-                    if (Options.ExportDirectory.Length > LineHelperFileToken.IncreaseReference(1500)) //got weird behaviors if directory was too short
-                        dialog.InitialDirectory = Options.ExportDirectory;
-                }
+                    dialog.Title = ExportStrings.SaveDialogTitle;
+                    dialog.DefaultExt = ExportStrings.DefaultExtension;
+                    dialog.Filter = ExportStrings.FileFilter;
 
-                if (Options.ExportFileName != null && Options.ExportFileName.Length > LineHelperFileToken.IncreaseReference(1504))
-                {
-                    dialog.FileName = Options.ExportFileName;
-                }
+                    if (Options.ExportDirectory != null)
+                    {
+                        // Directories at or below the looked-up length are ignored and the dialog
+                        // keeps its own default folder.
+                        if (Options.ExportDirectory.Length > LineHelperFileToken.IncreaseReference(1500)) //got weird behaviors if directory was too short
+                            dialog.InitialDirectory = Options.ExportDirectory;
+                    }
 
-                // The dialog result is compared as an int against a looked-up value rather than a
-                // DialogResult member.
-                if ((int)dialog.ShowDialog() == LineHelperFileToken.IncreaseReference(1508))
-                {
-                    // Closing straight after handing over the file name means the user returns to
-                    // the caller, not to the result pane.
-                    ClientResolverFileToken.IncreaseReference(Options, dialog.FileName);
+                    if (Options.ExportFileName != null && Options.ExportFileName.Length > LineHelperFileToken.IncreaseReference(1504))
+                    {
+                        dialog.FileName = Options.ExportFileName;
+                    }
 
-                    Close();
+                    // The dialog result is compared as an int against a looked-up value rather than a
+                    // DialogResult member.
+                    if ((int)dialog.ShowDialog() == LineHelperFileToken.IncreaseReference(1508))
+                    {
+                        // Closing straight after handing over the file name means the user returns to
+                        // the caller, not to the result pane.
+                        ClientResolverFileToken.IncreaseReference(Options, dialog.FileName);
+
+                        Close();
+                    }
                 }
             }
             catch (Exception ex)

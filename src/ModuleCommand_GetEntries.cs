@@ -133,76 +133,78 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         /// </summary>
         private int CimQuery(string queryWhere, DraroTecRequest serverRequest, ResponseBuilder responseBuilder, long limitTo0IsUnlimited, bool shortMessageMode, TimeZoneInfo outputTimeZone)
         {
-            Microsoft.Management.Infrastructure.CimSession session = CimManager.CREATE_SESSION(serverRequest);
-            IEnumerable<CimInstance> queryResults = session.QueryInstances(Helper.CimManager.MANAGEMENT_NAMESPACE, CimManager.GET_QUERY_LANG(serverRequest), $"SELECT * FROM Win32_NTLogEvent {queryWhere}");
-            int resultsWritten = 0;
-            int skipFirstN = 0;
-            foreach (CimInstance queryResult in queryResults)
+            using (Microsoft.Management.Infrastructure.CimSession session = CimManager.CREATE_SESSION(serverRequest))
             {
-                // Skipped rows count against SkipFirstN only, not against the limit. For example,
-                // skip 10 with limit 5 returns rows 11 to 15.
-                if (skipFirstN < serverRequest.SkipFirstN)
+                IEnumerable<CimInstance> queryResults = session.QueryInstances(Helper.CimManager.MANAGEMENT_NAMESPACE, CimManager.GET_QUERY_LANG(serverRequest), $"SELECT * FROM Win32_NTLogEvent {queryWhere}");
+                int resultsWritten = 0;
+                int skipFirstN = 0;
+                foreach (CimInstance queryResult in queryResults)
                 {
+                    // Skipped rows count against SkipFirstN only, not against the limit. For example,
+                    // skip 10 with limit 5 returns rows 11 to 15.
+                    if (skipFirstN < serverRequest.SkipFirstN)
+                    {
+                        skipFirstN++;
+                        continue;
+                    }
+                    // The notice is added only when a further row exists beyond the limit, not when
+                    // the rows end exactly at the limit.
+                    if (limitTo0IsUnlimited != 0 && resultsWritten >= limitTo0IsUnlimited)
+                    {
+                        responseBuilder.AddInformation($"Limiting results to {limitTo0IsUnlimited}");
+                        break;
+                    }
+                    // A missing EventIdentifier becomes "", and uint.Parse throws on it, which ends
+                    // the whole request.
+                    uint eventIdentifier = uint.Parse(queryResult.CimInstanceProperties["EventIdentifier"].Value?.ToString() ?? "");
+                    string eventType = queryResult.CimInstanceProperties["EventType"].Value?.ToString() ?? "";
+                    // When EventType is empty, the Type property is used as the event type instead.
+                    if (String.Equals(eventType, string.Empty))
+                    {
+                        eventType = queryResult.CimInstanceProperties["Type"].Value?.ToString() ?? "";
+                    }
+                    string logFile = queryResult.CimInstanceProperties["LogFileName"].Value?.ToString() ?? "";
+                    uint recordNumber = uint.Parse(queryResult.CimInstanceProperties["RecordNumber"].Value?.ToString() ?? "");
+                    string status = queryResult.CimInstanceProperties["CategoryString"].Value?.ToString() ?? "";
+                    string messageFormatted = queryResult.CimInstanceProperties["MessageFormatted"].Value?.ToString() ?? "";
+                    string timeGenerated = queryResult.CimInstanceProperties["TimeGenerated"].Value?.ToString() ?? "";
+                    // This parses the string form of the CIM value with the current culture's rules.
+                    DateTime timeGen = DateTime.Parse(timeGenerated);
+                    DateTime outputTime = timeGen;
+                    // ConvertTime uses the Kind of timeGen to decide the source zone, so an
+                    // Unspecified value is treated as local time.
+                    if (outputTimeZone != null) outputTime = TimeZoneInfo.ConvertTime(outputTime, outputTimeZone);
+                    string timeWritten = queryResult.CimInstanceProperties["TimeWritten"].Value?.ToString() ?? "";
+                    string user = queryResult.CimInstanceProperties["User"].Value?.ToString() ?? "";
+                    string message = queryResult.CimInstanceProperties["Message"].Value?.ToString() ?? "";
+
+                    if (shortMessageMode)
+                    {
+                        // Shortening keeps at most 80 characters, and shorter messages stay whole; for
+                        // example, 200 characters become the first 80.
+                        int maxMsgLength = 80;
+                        if (maxMsgLength > message.Length) maxMsgLength = message.Length;
+                        message = message.Substring(0, maxMsgLength);
+                    }
+                    var additionalData = queryResult.CimInstanceProperties["InsertionStrings"].Value as string[];
+                    // The insertion strings are replaced with one empty string when there are none, or
+                    // when the first one equals the message (after shortening).
+                    if (additionalData == null || additionalData.Length < 1 || string.Equals(additionalData[0], message))
+                    {
+                        additionalData = new string[] { "" };
+                    }
+                    responseBuilder.AddResult(
+                        eventIdentifier, logFile, recordNumber, eventType, status, messageFormatted,
+                        timeGen, timeWritten, message, user, additionalData, outputTime, this.StoreCommandWorkerID(serverRequest));
+
+                    resultsWritten++;
+                    // Nothing reads this counter after the skip phase, so this increment has no effect
+                    // on paging.
                     skipFirstN++;
-                    continue;
                 }
-                // The notice is added only when a further row exists beyond the limit, not when
-                // the rows end exactly at the limit.
-                if (limitTo0IsUnlimited != 0 && resultsWritten >= limitTo0IsUnlimited)
-                {
-                    responseBuilder.AddInformation($"Limiting results to {limitTo0IsUnlimited}");
-                    break;
-                }
-                // A missing EventIdentifier becomes "", and uint.Parse throws on it, which ends
-                // the whole request.
-                uint eventIdentifier = uint.Parse(queryResult.CimInstanceProperties["EventIdentifier"].Value?.ToString() ?? "");
-                string eventType = queryResult.CimInstanceProperties["EventType"].Value?.ToString() ?? "";
-                // When EventType is empty, the Type property is used as the event type instead.
-                if (String.Equals(eventType, string.Empty))
-                {
-                    eventType = queryResult.CimInstanceProperties["Type"].Value?.ToString() ?? "";
-                }
-                string logFile = queryResult.CimInstanceProperties["LogFileName"].Value?.ToString() ?? "";
-                uint recordNumber = uint.Parse(queryResult.CimInstanceProperties["RecordNumber"].Value?.ToString() ?? "");
-                string status = queryResult.CimInstanceProperties["CategoryString"].Value?.ToString() ?? "";
-                string messageFormatted = queryResult.CimInstanceProperties["MessageFormatted"].Value?.ToString() ?? "";
-                string timeGenerated = queryResult.CimInstanceProperties["TimeGenerated"].Value?.ToString() ?? "";
-                // This parses the string form of the CIM value with the current culture's rules.
-                DateTime timeGen = DateTime.Parse(timeGenerated);
-                DateTime outputTime = timeGen;
-                // ConvertTime uses the Kind of timeGen to decide the source zone, so an
-                // Unspecified value is treated as local time.
-                if (outputTimeZone != null) outputTime = TimeZoneInfo.ConvertTime(outputTime, outputTimeZone);
-                string timeWritten = queryResult.CimInstanceProperties["TimeWritten"].Value?.ToString() ?? "";
-                string user = queryResult.CimInstanceProperties["User"].Value?.ToString() ?? "";
-                string message = queryResult.CimInstanceProperties["Message"].Value?.ToString() ?? "";
-
-                if (shortMessageMode)
-                {
-                    // Shortening keeps at most 80 characters, and shorter messages stay whole; for
-                    // example, 200 characters become the first 80.
-                    int maxMsgLength = 80;
-                    if (maxMsgLength > message.Length) maxMsgLength = message.Length;
-                    message = message.Substring(0, maxMsgLength);
-                }
-                var additionalData = queryResult.CimInstanceProperties["InsertionStrings"].Value as string[];
-                // The insertion strings are replaced with one empty string when there are none, or
-                // when the first one equals the message (after shortening).
-                if (additionalData == null || additionalData.Length < 1 || string.Equals(additionalData[0], message))
-                {
-                    additionalData = new string[] { "" };
-                }
-                responseBuilder.AddResult(
-                    eventIdentifier, logFile, recordNumber, eventType, status, messageFormatted,
-                    timeGen, timeWritten, message, user, additionalData, outputTime, this.StoreCommandWorkerID(serverRequest));
-
-                resultsWritten++;
-                // Nothing reads this counter after the skip phase, so this increment has no effect
-                // on paging.
-                skipFirstN++;
+                responseBuilder.SetResult(0);
+                return resultsWritten;
             }
-            responseBuilder.SetResult(0);
-            return resultsWritten;
         }
         
         /// <summary>

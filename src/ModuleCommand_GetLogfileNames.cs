@@ -62,17 +62,21 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                 throw new PlatformNotSupportedException();
             }
 
+            int resultLines = 0;
             // Here queryWhere is passed as the second argument to NEW_SEARCHER, whereas
             // ListEntries passes the namespace in that position.
-            ManagementObjectSearcher search = CimManager.NEW_SEARCHER(serverRequest, queryWhere, "SELECT * FROM Win32_NTEventLogFile");
-
-            int resultLines = 0;
-            foreach (ManagementObject myobject in search.Get())
+            using (ManagementObjectSearcher search = CimManager.NEW_SEARCHER(serverRequest, queryWhere, "SELECT * FROM Win32_NTEventLogFile"))
             {
-                // A missing LogfileName gives an empty row rather than skipping the log.
-                string logfileName = myobject["LogfileName"]?.ToString() ?? "";
-                responseBuilder.AddResult(logfileName, this.StoreCommandWorkerID(serverRequest));
-                resultLines++;
+                using (ManagementObjectCollection queryResults = search.Get())
+                {
+                    foreach (ManagementObject myobject in queryResults)
+                    {
+                        // A missing LogfileName gives an empty row rather than skipping the log.
+                        string logfileName = myobject["LogfileName"]?.ToString() ?? "";
+                        responseBuilder.AddResult(logfileName, this.StoreCommandWorkerID(serverRequest));
+                        resultLines++;
+                    }
+                }
             }
             responseBuilder.SetResult(0);
             return resultLines;
@@ -80,20 +84,21 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
 
         private int CimQuery(string queryWhere, DraroTecRequest serverRequest, ResponseBuilder responseBuilder)
         {
-            Microsoft.Management.Infrastructure.CimSession session = CimManager.CREATE_SESSION(serverRequest);
-
-            // queryWhere is empty, so the query selects every Win32_NTEventLogFile instance.
-            IEnumerable<CimInstance> queryResults = session.QueryInstances(Helper.CimManager.MANAGEMENT_NAMESPACE, CimManager.GET_QUERY_LANG(serverRequest), $"SELECT * FROM Win32_NTEventLogFile {queryWhere}");
-
-            int resultLines = 0;
-            foreach (CimInstance myobject in queryResults)
+            using (Microsoft.Management.Infrastructure.CimSession session = CimManager.CREATE_SESSION(serverRequest))
             {
-                string logfileName = myobject.CimInstanceProperties["LogfileName"].Value?.ToString() ?? "";
-                responseBuilder.AddResult(logfileName, this.StoreCommandWorkerID(serverRequest));
-                resultLines++;
+                // queryWhere is empty, so the query selects every Win32_NTEventLogFile instance.
+                IEnumerable<CimInstance> queryResults = session.QueryInstances(Helper.CimManager.MANAGEMENT_NAMESPACE, CimManager.GET_QUERY_LANG(serverRequest), $"SELECT * FROM Win32_NTEventLogFile {queryWhere}");
+
+                int resultLines = 0;
+                foreach (CimInstance myobject in queryResults)
+                {
+                    string logfileName = myobject.CimInstanceProperties["LogfileName"].Value?.ToString() ?? "";
+                    responseBuilder.AddResult(logfileName, this.StoreCommandWorkerID(serverRequest));
+                    resultLines++;
+                }
+                responseBuilder.SetResult(0);
+                return resultLines;
             }
-            responseBuilder.SetResult(0);
-            return resultLines;
         }
 
     }

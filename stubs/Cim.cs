@@ -12,14 +12,27 @@ using System.Text.RegularExpressions;
 
 namespace Microsoft.Management.Infrastructure
 {
-    public class CimSession
+    public class CimSession : IDisposable
     {
+        /// <summary>
+        /// Sessions created and not yet disposed: the server holds each one until it is disposed.
+        /// </summary>
+        internal static int OpenSessions;
+
+        private bool disposed;
         private static readonly Regex Query = new Regex(
             @"^\s*SELECT\s+\*\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*=\s*'((?:[^'\\]|\\.)*)')?\s*$", RegexOptions.IgnoreCase);
 
         public static CimSession Create(string computerName)
         {
+            OpenSessions++;
             return new CimSession();
+        }
+
+        public void Dispose()
+        {
+            if (!disposed) OpenSessions--;
+            disposed = true;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using CytaTro.Server.DraroTec;
 using DraroTec.ManagementEndpoint.Module.EventLog;
 using log4net.Appender;
+using Microsoft.Management.Infrastructure;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -45,14 +46,16 @@ namespace EventLog.Tests
         }
 
         [Fact]
-        public void ListEntriesReadsOneLogByItsEscapedNameOrAllLogs()
+        public void ListEntriesReadsOneLogByItsEscapedNameOrAllLogsAndClosesItsSession()
         {
+            int openSessions = CimSession.OpenSessions;
             var oneLog = Run("ListEntries", arguments: @"LogFileName=O'Brien\Ops");
             Assert.Equal(new object[] { @"O'Brien\Ops" }, Column(oneLog, "LogFileName"));
             Assert.Equal(new object[] { "w1" }, Column(oneLog, "StoreCommandWorkerID"));
             Assert.Equal(1, oneLog.Result);
 
             Assert.Equal(5, Run("ListEntries").Result);
+            Assert.Equal(openSessions, CimSession.OpenSessions);
         }
 
         [Fact]
