@@ -1,6 +1,7 @@
 // Stand-in for the CIM client library (Microsoft.Management.Infrastructure) and the CIM server
 // behind its sessions: the real net48 library wraps a Windows DLL and needs a CIM server, and
-// neither runs here. Only the members that the module calls, written from its calls.
+// neither runs here. Only the members that the module calls, written from its calls, and the server's
+// count of open sessions.
 // The server reads its instances from a plain text data file, named by the environment variable
 // CIM_DATA_FILE, else cim-data.txt beside the program (the sample in stubs/), and answers
 // SELECT * FROM <class> with an optional WHERE <property>='<text>' (WQL escapes \\ and \').
@@ -20,6 +21,7 @@ namespace Microsoft.Management.Infrastructure
         internal static int OpenSessions;
 
         private bool disposed;
+
         private static readonly Regex Query = new Regex(
             @"^\s*SELECT\s+\*\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*=\s*'((?:[^'\\]|\\.)*)')?\s*$", RegexOptions.IgnoreCase);
 
