@@ -14,8 +14,8 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
     {
         private System.Threading.Thread _exportThread;
         public ExportFileEventArgs Options;
-        private TemplateInfoFileToken _handler;
-        private TemplateInfoFileToken _finished;
+        private ExportFinishedHandler _handler;
+        private ExportFinishedHandler _finished;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Button _okayButton;
         private System.Windows.Forms.Button _cancelButton;
@@ -35,7 +35,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         public ExportOptionsDialog()
         {
             InitializeComponent();
-            this._finished = new TemplateInfoFileToken(this.OnExportFinished);
+            this._finished = new ExportFinishedHandler(this.OnExportFinished);
         }
 
         private void OkayButton_Click(object sender, EventArgs e)

@@ -21,7 +21,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
     /// <summary>
     /// Handles the result of the concurrent export file.
     /// </summary>
-    internal delegate void TemplateInfoFileToken(object sender, ExportFileEventArgs e);
+    internal delegate void ExportFinishedHandler(object sender, ExportFileEventArgs e);
 
     /// <summary>
     /// Event Args for the concurrent export file result
