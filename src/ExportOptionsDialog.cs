@@ -71,7 +71,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             try
             {
                 // The result reaches RaiseFinished on success as well as on an exception.
-                bool success = ClientResolverFileToken.IncreaseReference(Options);
+                bool success = ModuleSupport.ExportArchive(Options);
                 RaiseFinished(null, new ExportFileEventArgs(success, null));
             }
             catch (Exception ex)
@@ -187,7 +187,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                     {
                         // Closing straight after handing over the file name means the user returns to
                         // the caller, not to the result pane.
-                        ClientResolverFileToken.IncreaseReference(Options, dialog.FileName);
+                        ModuleSupport.ExportArchive(Options, dialog.FileName);
 
                         Close();
                     }

@@ -41,7 +41,7 @@ FileTime (64bit integer), Date Time (parseable string), or TimeSpan (parseable s
                 {
                     // Logged with the partial result, then rethrown so callers still see the
                     // failure.
-                    ClientResolverFileToken.QuoteAspect(ex, this, result);
+                    ModuleSupport.LogFailure(ex, this, result);
                     throw;
                 }
             }
@@ -76,7 +76,7 @@ FileTime (64bit integer), Date Time (parseable string), or TimeSpan (parseable s
             {
                 // The password and current character are passed as masked placeholders so they
                 // never reach the log.
-                ClientResolverFileToken.InsertPage(ex, "***", secStr, "***", i, '*', _returnValue);
+                ModuleSupport.LogFailure(ex, "***", secStr, "***", i, '*', _returnValue);
                 throw;
             }
         }
@@ -99,7 +99,7 @@ FileTime (64bit integer), Date Time (parseable string), or TimeSpan (parseable s
             }
             catch (Exception ex)
             {
-                ClientResolverFileToken.ListSymbol(ex, username, hasDomain, domain);
+                ModuleSupport.LogFailure(ex, username, hasDomain, domain);
                 throw;
             }
         }
