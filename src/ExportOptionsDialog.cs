@@ -20,14 +20,14 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         private System.Windows.Forms.Button _okayButton;
         private System.Windows.Forms.Button _cancelButton;
         private System.Windows.Forms.Button _browseButton;
-        private System.Windows.Forms.Panel _firstPanel;
+        private System.Windows.Forms.Panel _buttonPanel;
         private System.Windows.Forms.Panel _headerPanel;
         private System.Windows.Forms.Label _headerLabel;
         private System.Windows.Forms.Label _exportedToLabel;
         private System.Windows.Forms.Label _summaryLabel;
-        private System.Windows.Forms.Panel _secondPanel;
+        private System.Windows.Forms.Panel _finishPanel;
         private System.Windows.Forms.Label _archiveLabel;
-        private System.Windows.Forms.Panel _thirdPanel;
+        private System.Windows.Forms.Panel _progressPanel;
         private System.Windows.Forms.Label _helpStatus;
         private Label _fileNameLabel;
         private TextBox _fileNameText;
@@ -131,10 +131,10 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         {
             try
             {   // last stuff to evaluate, so open up the end pane
-                _thirdPanel.Visible = LineHelperFileToken.IncreaseReference(1476) != 0;
-                _secondPanel.Visible = LineHelperFileToken.IncreaseReference(1480) != 0;
+                _progressPanel.Visible = LineHelperFileToken.IncreaseReference(1476) != 0;
+                _finishPanel.Visible = LineHelperFileToken.IncreaseReference(1480) != 0;
                 // Dock is cast from a looked-up number, so the panel layout depends on that value.
-                _secondPanel.Dock = (DockStyle)LineHelperFileToken.IncreaseReference(1484);
+                _finishPanel.Dock = (DockStyle)LineHelperFileToken.IncreaseReference(1484);
 
                 _archiveLabel.Text = Options.ArchivePath;
                 _exportedToLabel.Text = string.Format(ExportStrings.ExportedToFormat, Options.ExportDirectory);
@@ -147,9 +147,9 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         {
             try
             {
-                _secondPanel.Visible = LineHelperFileToken.IncreaseReference(1488) != 0;
-                _thirdPanel.Visible = LineHelperFileToken.IncreaseReference(1492) != 0;
-                _thirdPanel.Dock = (DockStyle)LineHelperFileToken.IncreaseReference(1496);
+                _finishPanel.Visible = LineHelperFileToken.IncreaseReference(1488) != 0;
+                _progressPanel.Visible = LineHelperFileToken.IncreaseReference(1492) != 0;
+                _progressPanel.Dock = (DockStyle)LineHelperFileToken.IncreaseReference(1496);
                 // Status text is set after the panels swap so it shows in the now visible pane.
                 _helpStatus.Text = ExportStrings.ExportingStatus;
             }
@@ -197,7 +197,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             {
                 // Errors are shown to the user instead of rethrown, so the dialog stays open after
                 // a failed save.
-                DialogResult result = System.Windows.Forms.MessageBox.Show(string.Format(ExportStrings.ErrorMessageFormat, ex.Message), string.Format(ExportStrings.ErrorCaptionFormat, Text), (MessageBoxButtons)LineHelperFileToken.IncreaseReference(1512), (MessageBoxIcon)LineHelperFileToken.IncreaseReference(1516));
+                System.Windows.Forms.MessageBox.Show(string.Format(ExportStrings.ErrorMessageFormat, ex.Message), string.Format(ExportStrings.ErrorCaptionFormat, Text), (MessageBoxButtons)LineHelperFileToken.IncreaseReference(1512), (MessageBoxIcon)LineHelperFileToken.IncreaseReference(1516));
             }
         }
 
@@ -227,7 +227,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
         }
 
         // the form is closing: end a running export, as Cancel does
-        private void ListSymbol(object sender, FormClosingEventArgs e)
+        private void ExportOptionsDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (this._exportThread != null && this._exportThread.IsAlive)
                 this._exportThread.Abort();
@@ -267,21 +267,21 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             this._okayButton = new System.Windows.Forms.Button();
             this._cancelButton = new System.Windows.Forms.Button();
             this._browseButton = new System.Windows.Forms.Button();
-            this._firstPanel = new System.Windows.Forms.Panel();
+            this._buttonPanel = new System.Windows.Forms.Panel();
             this._fileNameText = new System.Windows.Forms.TextBox();
             this._fileNameLabel = new System.Windows.Forms.Label();
             this._headerPanel = new System.Windows.Forms.Panel();
             this._headerLabel = new System.Windows.Forms.Label();
             this._exportedToLabel = new System.Windows.Forms.Label();
             this._summaryLabel = new System.Windows.Forms.Label();
-            this._secondPanel = new System.Windows.Forms.Panel();
+            this._finishPanel = new System.Windows.Forms.Panel();
             this._archiveLabel = new System.Windows.Forms.Label();
-            this._thirdPanel = new System.Windows.Forms.Panel();
+            this._progressPanel = new System.Windows.Forms.Panel();
             this._helpStatus = new System.Windows.Forms.Label();
-            this._firstPanel.SuspendLayout();
+            this._buttonPanel.SuspendLayout();
             this._headerPanel.SuspendLayout();
-            this._secondPanel.SuspendLayout();
-            this._thirdPanel.SuspendLayout();
+            this._finishPanel.SuspendLayout();
+            this._progressPanel.SuspendLayout();
             this.SuspendLayout();
             // 
             // _okayButton
@@ -321,19 +321,19 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             this._browseButton.UseVisualStyleBackColor = true;
             this._browseButton.Click += new System.EventHandler(this.BrowseButton_Click);
             // 
-            // _firstPanel
+            // _buttonPanel
             // 
-            this._firstPanel.Controls.Add(this._fileNameText);
-            this._firstPanel.Controls.Add(this._fileNameLabel);
-            this._firstPanel.Controls.Add(this._okayButton);
-            this._firstPanel.Controls.Add(this._cancelButton);
-            this._firstPanel.Controls.Add(this._browseButton);
-            this._firstPanel.Dock = System.Windows.Forms.DockStyle.Top;
-            this._firstPanel.Location = new System.Drawing.Point(0, 83);
-            this._firstPanel.Margin = new System.Windows.Forms.Padding(4);
-            this._firstPanel.Name = PaneFactoryFileToken.IncreaseReference(2764);
-            this._firstPanel.Size = new System.Drawing.Size(539, 73);
-            this._firstPanel.TabIndex = 3;
+            this._buttonPanel.Controls.Add(this._fileNameText);
+            this._buttonPanel.Controls.Add(this._fileNameLabel);
+            this._buttonPanel.Controls.Add(this._okayButton);
+            this._buttonPanel.Controls.Add(this._cancelButton);
+            this._buttonPanel.Controls.Add(this._browseButton);
+            this._buttonPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this._buttonPanel.Location = new System.Drawing.Point(0, 83);
+            this._buttonPanel.Margin = new System.Windows.Forms.Padding(4);
+            this._buttonPanel.Name = PaneFactoryFileToken.IncreaseReference(2764);
+            this._buttonPanel.Size = new System.Drawing.Size(539, 73);
+            this._buttonPanel.TabIndex = 3;
             // 
             // _fileNameText
             // 
@@ -399,16 +399,16 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             this._summaryLabel.TabIndex = 7;
             this._summaryLabel.Text = PaneFactoryFileToken.IncreaseReference(3140);
             // 
-            // _secondPanel
+            // _finishPanel
             // 
-            this._secondPanel.Controls.Add(this._archiveLabel);
-            this._secondPanel.Controls.Add(this._summaryLabel);
-            this._secondPanel.Controls.Add(this._exportedToLabel);
-            this._secondPanel.Location = new System.Drawing.Point(83, 9);
-            this._secondPanel.Margin = new System.Windows.Forms.Padding(4);
-            this._secondPanel.Name = PaneFactoryFileToken.IncreaseReference(3187);
-            this._secondPanel.Size = new System.Drawing.Size(518, 76);
-            this._secondPanel.TabIndex = 9;
+            this._finishPanel.Controls.Add(this._archiveLabel);
+            this._finishPanel.Controls.Add(this._summaryLabel);
+            this._finishPanel.Controls.Add(this._exportedToLabel);
+            this._finishPanel.Location = new System.Drawing.Point(83, 9);
+            this._finishPanel.Margin = new System.Windows.Forms.Padding(4);
+            this._finishPanel.Name = PaneFactoryFileToken.IncreaseReference(3187);
+            this._finishPanel.Size = new System.Drawing.Size(518, 76);
+            this._finishPanel.TabIndex = 9;
             // 
             // _archiveLabel
             // 
@@ -422,14 +422,14 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             this._archiveLabel.TabIndex = 5;
             this._archiveLabel.Text = PaneFactoryFileToken.IncreaseReference(3265);
             // 
-            // _thirdPanel
+            // _progressPanel
             // 
-            this._thirdPanel.Controls.Add(this._helpStatus);
-            this._thirdPanel.Location = new System.Drawing.Point(11, 11);
-            this._thirdPanel.Margin = new System.Windows.Forms.Padding(4);
-            this._thirdPanel.Name = PaneFactoryFileToken.IncreaseReference(3300);
-            this._thirdPanel.Size = new System.Drawing.Size(518, 187);
-            this._thirdPanel.TabIndex = 10;
+            this._progressPanel.Controls.Add(this._helpStatus);
+            this._progressPanel.Location = new System.Drawing.Point(11, 11);
+            this._progressPanel.Margin = new System.Windows.Forms.Padding(4);
+            this._progressPanel.Name = PaneFactoryFileToken.IncreaseReference(3300);
+            this._progressPanel.Size = new System.Drawing.Size(518, 187);
+            this._progressPanel.TabIndex = 10;
             // 
             // _helpStatus
             // 
@@ -451,10 +451,10 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             this.CancelButton = this._cancelButton;
             this.ClientSize = new System.Drawing.Size(539, 272);
             this.ControlBox = false;
-            this.Controls.Add(this._secondPanel);
-            this.Controls.Add(this._thirdPanel);
+            this.Controls.Add(this._finishPanel);
+            this.Controls.Add(this._progressPanel);
             this.Controls.Add(this._headerPanel);
-            this.Controls.Add(this._firstPanel);
+            this.Controls.Add(this._buttonPanel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Margin = new System.Windows.Forms.Padding(4);
             this.MaximizeBox = false;
@@ -464,13 +464,13 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = PaneFactoryFileToken.IncreaseReference(3371);
             this.Load += new System.EventHandler(this.ExportOptionsDialog_Load);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ListSymbol);
-            this._firstPanel.ResumeLayout(false);
-            this._firstPanel.PerformLayout();
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ExportOptionsDialog_FormClosing);
+            this._buttonPanel.ResumeLayout(false);
+            this._buttonPanel.PerformLayout();
             this._headerPanel.ResumeLayout(false);
-            this._secondPanel.ResumeLayout(false);
-            this._thirdPanel.ResumeLayout(false);
-            this._thirdPanel.PerformLayout();
+            this._finishPanel.ResumeLayout(false);
+            this._progressPanel.ResumeLayout(false);
+            this._progressPanel.PerformLayout();
             this.ResumeLayout(false);
 
         }
