@@ -32,7 +32,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
     /// Collects the results of a streamed CIM method call; GetResult blocks until OnCompleted or
     /// OnError is called.
     /// </summary>
-    internal class ImpersationHandler : IObserver<Microsoft.Management.Infrastructure.CimMethodResultBase>, IDisposable
+    internal class CimMethodResultObserver : IObserver<Microsoft.Management.Infrastructure.CimMethodResultBase>, IDisposable
     {
         private readonly System.Threading.ManualResetEventSlim _completed = new System.Threading.ManualResetEventSlim(false);
         private readonly System.Collections.Generic.List<Microsoft.Management.Infrastructure.CimInstance> _result =
