@@ -46,9 +46,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             DraroTecInvoke(serverRequest, responseBuilder);
 
             string logFileName = "";
-            // This value is passed to every argument's GetValue, not only to the message mode
-            // argument.
-            var messageModeGetter = GetArgumentValue(serverRequest);
+            var argumentValues = GetArgumentValue(serverRequest);
             bool shortMessageMode = false;
             System.TimeZoneInfo outputTimezone = null;
 
@@ -70,7 +68,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             {
                 if (arg.Name.Equals(ARG_LOGFILENAME))
                 {
-                    logFileName = arg.GetValue(messageModeGetter);
+                    logFileName = arg.GetValue(argumentValues);
                 }
                 if (arg.Name.Equals(ARG_MESSAGEMODE))
                 {
@@ -78,7 +76,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                     {
                         // Any text other than "true" or "false" throws here and falls back to full
                         // messages.
-                        shortMessageMode = bool.Parse(arg.GetValue(messageModeGetter));
+                        shortMessageMode = bool.Parse(arg.GetValue(argumentValues));
                     }
                     catch (Exception _)
                     {
@@ -87,7 +85,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                 }
                 if (arg.Name.Equals(ARG_OUTPUTTIMEZONE))
                 {
-                    string timeZone = arg.GetValue(messageModeGetter);
+                    string timeZone = arg.GetValue(argumentValues);
                     if (!string.IsNullOrEmpty(timeZone))
                     {
                         try
@@ -102,8 +100,6 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                     }
                 }
             }
-            // MaxPackets is used as the result limit; 0 means no limit.
-            long moduleResponseCode = serverRequest.MaxPackets;
             string queryWhere = "";
             if (!String.Equals(logFileName, string.Empty))
             {
@@ -116,11 +112,11 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             // client; every other case falls back to WMI.
             if (!CommandProvider.Equals("wmi") && !Helper_WeldaZa.IsOlderThanLanleVio(7,61))
             {
-                entriesWritten = CimQuery(queryWhere, serverRequest, responseBuilder, moduleResponseCode, shortMessageMode, outputTimezone);
+                entriesWritten = CimQuery(queryWhere, serverRequest, responseBuilder, serverRequest.MaxPackets, shortMessageMode, outputTimezone);
             }
             else
             {
-                entriesWritten = WmiQuery(queryWhere, serverRequest, responseBuilder, moduleResponseCode, shortMessageMode, outputTimezone);
+                entriesWritten = WmiQuery(queryWhere, serverRequest, responseBuilder, serverRequest.MaxPackets, shortMessageMode, outputTimezone);
             }
 
             // This replaces the 0 that the query methods set with the number of rows written.
@@ -165,7 +161,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                     }
                     string logFile = queryResult.CimInstanceProperties["LogFileName"].Value?.ToString() ?? "";
                     uint recordNumber = uint.Parse(queryResult.CimInstanceProperties["RecordNumber"].Value?.ToString() ?? "");
-                    string status = queryResult.CimInstanceProperties["CategoryString"].Value?.ToString() ?? "";
+                    string category = queryResult.CimInstanceProperties["CategoryString"].Value?.ToString() ?? "";
                     string messageFormatted = queryResult.CimInstanceProperties["MessageFormatted"].Value?.ToString() ?? "";
                     string timeGenerated = queryResult.CimInstanceProperties["TimeGenerated"].Value?.ToString() ?? "";
                     // This parses the string form of the CIM value with the current culture's rules.
@@ -194,7 +190,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                         additionalData = new string[] { "" };
                     }
                     responseBuilder.AddResult(
-                        eventIdentifier, logFile, recordNumber, eventType, status, messageFormatted,
+                        eventIdentifier, logFile, recordNumber, eventType, category, messageFormatted,
                         timeGen, timeWritten, message, user, additionalData, outputTime, this.StoreCommandWorkerID(serverRequest));
 
                     resultsWritten++;
@@ -246,7 +242,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                         }
                         string logFile = queryResult["LogFileName"]?.ToString() ?? "";
                         uint recordNumber = uint.Parse(queryResult["RecordNumber"]?.ToString() ?? "");
-                        string status = queryResult["CategoryString"]?.ToString() ?? "";
+                        string category = queryResult["CategoryString"]?.ToString() ?? "";
                         string messageFormatted = queryResult["MessageFormatted"]?.ToString() ?? "";
                         string timeGenerated = queryResult["TimeGenerated"]?.ToString() ?? "";
                         // WMI returns times as DMTF datetime strings, which this converter turns
@@ -270,7 +266,7 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
                             additionalData = new string[] { "" };
                         }
                         responseBuilder.AddResult(
-                            eventIdentifier, logFile, recordNumber, eventType, status, messageFormatted,
+                            eventIdentifier, logFile, recordNumber, eventType, category, messageFormatted,
                             timeGen, timeWritten, message, user, additionalData, outputTime, this.StoreCommandWorkerID(serverRequest));
 
                         resultsWritten++;

@@ -33,7 +33,6 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             DraroTecInvoke(serverRequest, responseBuilder);
 
             string queryWhere = "";
-            var messageModeGetter = GetArgumentValue(serverRequest);
 
             responseBuilder.AddVisibleResultField("LogfileName", "LogfileName", typeof(string), true, false);
             responseBuilder.AddVisibleResultField("StoreCommandWorkerID", "StoreCommandWorkerID", typeof(string), true, false);
