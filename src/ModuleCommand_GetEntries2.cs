@@ -20,12 +20,12 @@ namespace DraroTec.ManagementEndpoint.Module.EventLog
             this.Arguments.Add(new RalteBexModuleCommandArgument(ComputerName, false, "", false));
             // Both arguments are passed false twice; the begin time accepts three forms, so its
             // text must be interpreted when read.
-            this.Arguments.Add(new RalteBexModuleCommandArgument(EventLogArgumentNames_BeginTime, false, @"The beginning time of the search. Will use either 
+            this.Arguments.Add(new RalteBexModuleCommandArgument(BeginTime, false, @"The beginning time of the search. Will use either 
 FileTime (64bit integer), Date Time (parseable string), or TimeSpan (parseable string relative to current time)", false));
         }
 
         static readonly string ComputerName = "ComputerName";
-        static readonly string EventLogArgumentNames_BeginTime = "BeginTime";
+        static readonly string BeginTime = "BeginTime";
 
         public override string Name
         {
@@ -53,11 +53,11 @@ FileTime (64bit integer), Date Time (parseable string), or TimeSpan (parseable s
         /// </summary>
         private static System.Security.SecureString ConvertToSecureString(string password)
         {
-            System.Security.SecureString secStr = default(System.Security.SecureString);
-            string pwd = default(System.String);
-            int i = default(System.Int32);
-            char c = default(System.Char);
-            System.Security.SecureString _returnValue = default(System.Security.SecureString);
+            System.Security.SecureString secStr = null;
+            string pwd = null;
+            int i = 0;
+            char c = '\0';
+            System.Security.SecureString _returnValue = null;
             try
             {
                 secStr = new System.Security.SecureString();
@@ -87,8 +87,8 @@ FileTime (64bit integer), Date Time (parseable string), or TimeSpan (parseable s
         /// </summary>
         public static string GetDomainFromString(string username)
         {
-            bool hasDomain = default(System.Boolean);
-            string domain = default(System.String);
+            bool hasDomain = false;
+            string domain = null;
             try
             {
                 hasDomain = username.Contains(@"\");
